@@ -1,12 +1,13 @@
 namespace BPPDFImporter83
 {
     /// <summary>
-    /// Every call to Log leaves no trace, because the body is empty.
+    /// Every call to Log leaves a trace line through System.Diagnostics.Trace.
     /// </summary>
     internal static class MyLogger
     {
         internal static void Log(string message)
         {
+            System.Diagnostics.Trace.WriteLine(message);
         }
     }
 }

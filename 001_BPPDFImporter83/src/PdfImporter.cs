@@ -38,11 +38,34 @@ namespace BPPDFImporter83
         /// A ProgID that is not registered yields null here, and the later CreateInstance call then
         /// fails.
         /// </summary>
-        internal static Type PageType = Type.GetTypeFromProgID("BPObjects81.BPPageEx");
-        internal static Type ImageFileType = Type.GetTypeFromProgID("BPObjects81.BPImageFile");
-        internal static Type LocFileType = Type.GetTypeFromProgID("BPObjects81.BPLocFile");
-        internal static Type TextFileType = Type.GetTypeFromProgID("BPObjects81.BPTextFile");
-        internal static Type AnnotationsFileType = Type.GetTypeFromProgID("BPObjects81.BPAnnotationFile");
+        internal static Type PageType = GetTypeFromProgID("BPObjects81.BPPageEx");
+        internal static Type ImageFileType = GetTypeFromProgID("BPObjects81.BPImageFile");
+        internal static Type LocFileType = GetTypeFromProgID("BPObjects81.BPLocFile");
+        internal static Type TextFileType = GetTypeFromProgID("BPObjects81.BPTextFile");
+        internal static Type AnnotationsFileType = GetTypeFromProgID("BPObjects81.BPAnnotationFile");
+
+        /// <summary>
+        /// Where the runtime has no COM activation, the loaded class whose full name is the ProgID.
+        /// </summary>
+        private static Type GetTypeFromProgID(string progId)
+        {
+            try
+            {
+                return Type.GetTypeFromProgID(progId);
+            }
+            catch (NotImplementedException)
+            {
+                foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    Type type = assembly.GetType(progId);
+                    if (type != null)
+                    {
+                        return type;
+                    }
+                }
+                return null;
+            }
+        }
 
         private PdfPageImportDelegate callbackDelegate;
         private IntPtr callbackContext;
@@ -132,7 +155,7 @@ namespace BPPDFImporter83
                 int pageCount = doc.PageCount;
                 // Pages are numbered from 1, and each page's files were already written during
                 // ImportPDFFile.
-                for (int i = 1; i <= pageCount; i++)
+                for (int i = 1; i <= pageCount && !IsCanceled; i++)
                 {
                     PageInfo pageInfo = doc.GetPageInfo(i);
                     this.AddBPPage(pageInfo, documentId, documentEx);
