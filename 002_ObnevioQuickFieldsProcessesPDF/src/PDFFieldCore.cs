@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-using Obnevio.QuickFields.Properties;
 
 namespace Obnevio.QuickFields.Processes.PDF
 {

@@ -300,9 +300,9 @@ namespace Obnevio.QuickFields.Processes.PDF
                     tokenManager = context.Document.GetTokenManager();
                     this.statusMessages = context.Document.GetStatusMessages();
                     string electronicFile = context.Document.ElectronicFile;
-                    // Case-sensitive suffix test: a file ending in ".PDF" takes the non-PDF
-                    // branch. A null electronic file throws and is rethrown as a COMException.
-                    if (electronicFile.EndsWith(".pdf"))
+                    // The suffix test ignores case, so ".PDF" is a PDF too. A null electronic
+                    // file throws and is rethrown as a COMException.
+                    if (electronicFile.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))
                     {
                         this.currentPDFPath = electronicFile;
                         this.Process(context, tokenManager, this.statusMessages);
@@ -496,7 +496,7 @@ namespace Obnevio.QuickFields.Processes.PDF
                         }
                         else
                         {
-                            foreach (DictionaryEntry entry in reader.AcroFields.Fields)
+                            foreach (KeyValuePair<string, AcroFields.Item> entry in reader.AcroFields.Fields)
                             {
                                 // Sets bit 1 of each field's Ff flags, the PDF read-only flag,
                                 // keeping its other flags.

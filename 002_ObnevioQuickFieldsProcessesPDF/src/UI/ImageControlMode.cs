@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
-using Obnevio.QuickFields.Properties;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Obnevio.QuickFields.Processes.PDF.UI

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using I3 = iTextSharp.text;
 using IP3 = iTextSharp.text.pdf;
-using Obnevio.QuickFields.Properties;
 using O2S.Components.PDFRender4NET;
 using System.Diagnostics.CodeAnalysis;
 
