@@ -15,6 +15,7 @@ using UglyToad.PdfPig;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Parser.Parts;
+using UglyToad.PdfPig.Tokenization.Scanner;
 using UglyToad.PdfPig.Tokens;
 
 namespace Obnevio.PdfServices
@@ -135,7 +136,7 @@ namespace Obnevio.PdfServices
         /// <summary>The embedded file of the annotation's file specification: /FS /EF /F.</summary>
         private static byte[] ReadAttachedFile(PdfDocument pdf, DictionaryToken annotation)
         {
-            var scanner = pdf.Structure.TokenScanner;
+            IPdfTokenScanner scanner = pdf.Structure.TokenScanner;
             DictionaryToken fileSpecification = DirectObjectFinder.Get<DictionaryToken>(annotation.Data["FS"], scanner);
             DictionaryToken embeddedFiles = DirectObjectFinder.Get<DictionaryToken>(fileSpecification.Data["EF"], scanner);
             StreamToken file = DirectObjectFinder.Get<StreamToken>(embeddedFiles.Data["F"], scanner);

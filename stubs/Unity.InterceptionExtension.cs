@@ -1,9 +1,8 @@
 // Replacement of the interception library (Microsoft.Practices.Unity.InterceptionExtension, not
-// served), with what the importer's interception behaviours use: a transparent proxy over a
-// MarshalByRefObject that hands every call on it to the behaviours.
+// served), with what the importer's interception behaviours use: a transparent proxy of a
+// MarshalByRefObject class that hands every call on it to the behaviours.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
@@ -34,19 +33,18 @@ namespace Microsoft.Practices.Unity.InterceptionExtension
 
     public static class Intercept
     {
-        /// <summary>Behaviours that will not execute are left out; with none left, calls reach the
-        /// target.</summary>
+        /// <summary>Every call on the result goes to the first behaviour.</summary>
         public static T ThroughProxy<T>(T target, TransparentProxyInterceptor interceptor, IInterceptionBehavior[] behaviors) where T : MarshalByRefObject
         {
-            return (T)interceptor.CreateProxy(typeof(T), target, behaviors.Where(b => b.WillExecute).ToArray());
+            return (T)interceptor.CreateProxy(typeof(T), behaviors);
         }
     }
 
     public class TransparentProxyInterceptor
     {
-        internal object CreateProxy(Type type, MarshalByRefObject target, IInterceptionBehavior[] behaviors)
+        internal object CreateProxy(Type type, IInterceptionBehavior[] behaviors)
         {
-            return new InterceptingProxy(type, target, behaviors).GetTransparentProxy();
+            return new InterceptingProxy(type, behaviors).GetTransparentProxy();
         }
 
         private class MethodInvocation : IMethodInvocation, IMethodReturn
@@ -64,12 +62,10 @@ namespace Microsoft.Practices.Unity.InterceptionExtension
 
         private class InterceptingProxy : RealProxy
         {
-            private readonly MarshalByRefObject target;
             private readonly IInterceptionBehavior[] behaviors;
 
-            public InterceptingProxy(Type type, MarshalByRefObject target, IInterceptionBehavior[] behaviors) : base(type)
+            public InterceptingProxy(Type type, IInterceptionBehavior[] behaviors) : base(type)
             {
-                this.target = target;
                 this.behaviors = behaviors;
             }
 
@@ -77,10 +73,6 @@ namespace Microsoft.Practices.Unity.InterceptionExtension
             public override IMessage Invoke(IMessage msg)
             {
                 IMethodCallMessage call = (IMethodCallMessage)msg;
-                if (behaviors.Length == 0)
-                {
-                    return System.Runtime.Remoting.RemotingServices.ExecuteMessage(target, call);
-                }
                 int next = 1;
                 GetNextInterceptionBehaviorDelegate getNext = () => next < behaviors.Length ? behaviors[next++] : null;
                 try

@@ -10,6 +10,7 @@ using BPINTERFACES81Lib;
 using BPObjects81;
 using BPPDFImporter83;
 using Obnevio.PdfServices;
+using Obnevio.RepositoryAccess;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -138,6 +139,15 @@ namespace Tests
             Assert.Equal(2, document.GetPageCount());
             Assert.Same(existing, document.GetPage(1));
             Assert.EndsWith("-1.tif", existing.Image.Filename);
+        }
+
+        [Fact]
+        public void PageInterceptorAnswersThePageItselfWithoutARepository()
+        {
+            PageInfo page = PageInterceptionBehavior.CreatePageInterceptor("doc", 3, null, IntPtr.Zero);
+
+            Assert.Equal(new long[] { 3, 1, 1, 0, 0 }, new long[] { page.PageNumber, page.PageId, page.EntryId, page.ImageDataSize, page.LocationsDataSize });
+            Assert.Null(page.ImageFilePath);
         }
 
         [X64Fact]
