@@ -50,14 +50,15 @@ namespace Obnevio.PdfServices
             using (PdfDocument pdf = PdfDocument.Open(fileName))
             {
                 int lastPage = LastPage > 0 ? Math.Min(LastPage, pdf.NumberOfPages) : pdf.NumberOfPages;
-                double scale = (ImageResolution > 0 ? ImageResolution : 72) / 72.0;
+                int dpi = ImageResolution > 0 ? ImageResolution : 72;
+                double scale = dpi / 72.0;
                 for (int n = 1; n <= lastPage; n++)
                 {
                     Page page = pdf.GetPage(n);
                     PageInfo pageInfo = document.GetPageInfo(n);
                     if (ImportImages)
                     {
-                        WriteImage(pageInfo, page, scale);
+                        WriteImage(pageInfo, page, dpi);
                     }
                     if (ImportText)
                     {
@@ -79,9 +80,8 @@ namespace Obnevio.PdfServices
             }
         }
 
-        private void WriteImage(PageInfo pageInfo, Page page, double scale)
+        private void WriteImage(PageInfo pageInfo, Page page, int dpi)
         {
-            int dpi = (int)Math.Round(scale * 72);
             using (Bitmap image = PDFFile.CreateBlankPage(page.Width, page.Height, dpi, MonochromeImages))
             using (MemoryStream data = new MemoryStream())
             {
