@@ -70,6 +70,26 @@ namespace Tests
         }
 
         [Fact]
+        public void DisposeStopsALoaderThatIsAboutToWaitForRequests()
+        {
+            PDFFormImages images = new PDFFormImages(TestPdfs.Form(), null);
+            Thread loader = null;
+            ManualResetEvent lastLoaded = new ManualResetEvent(false), resume = new ManualResetEvent(false);
+            images.ImageLoaded += (sender, e) => { if (e.Value == 2) { loader = Thread.CurrentThread; lastLoaded.Set(); resume.WaitOne(); } };
+            images.QueueLoadingPages(1);
+            Assert.True(lastLoaded.WaitOne(10000));
+
+            // Once the handler returns, the loader passes its loop test and waits for this lock.
+            lock (images)
+            {
+                resume.Set();
+                Thread.Sleep(200);
+                images.Dispose();
+            }
+            Assert.True(loader.Join(5000));
+        }
+
+        [Fact]
         public void PastFiftyLoadedPagesTheFarthestIsReleased()
         {
             string path = Path.GetTempFileName();

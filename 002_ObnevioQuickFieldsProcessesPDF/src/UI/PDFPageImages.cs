@@ -254,8 +254,9 @@ namespace Obnevio.QuickFields.Processes.PDF.UI
                 lock (this)
                 {
                     // Sleeps until QueueLoadingPages or Stop pulses; an empty queue after waking
-                    // just loops again.
-                    if (pageLoadQueue.Count == 0)
+                    // just loops again. closed is read again under the lock, as a Stop since the
+                    // loop test has pulsed no one.
+                    if (pageLoadQueue.Count == 0 && !closed)
                         Monitor.Wait(this);
 
                     if (!closed)
@@ -291,6 +292,11 @@ namespace Obnevio.QuickFields.Processes.PDF.UI
                 {
                     lock (this)
                     {
+                        // Dispose may have released the pages under this lock since the test above.
+                        if (closed)
+                        {
+                            break;
+                        }
                         images[nextLoad].Image = image;
                         loadedCount++;
 
@@ -315,10 +321,11 @@ namespace Obnevio.QuickFields.Processes.PDF.UI
 
                     // The handler gets the page number from 1 and runs on the loader thread, not
                     // the UI thread.
-                    if (loadingImageFinishedEvent != null)
+                    EventHandler<EventArgs<Int32>> handler = loadingImageFinishedEvent;
+                    if (handler != null)
                     {
                         // Have to fire the event outside of lock in case there is dead lock
-                        loadingImageFinishedEvent(this, new EventArgs<Int32>(nextLoad + 1));
+                        handler(this, new EventArgs<Int32>(nextLoad + 1));
                     }
                 }
             }
@@ -366,12 +373,16 @@ namespace Obnevio.QuickFields.Processes.PDF.UI
 
         protected virtual void Dispose(bool disposing)
         {
-            // Stops the loader before disposing the bitmaps it might still write to.
+            // Stops the loader before disposing the bitmaps it might still write to; the lock keeps
+            // a bitmap it finishes meanwhile out of the disposed pages.
             Stop();
 
-            foreach (PDFPageImage image in images)
+            lock (this)
             {
-                image.Dispose();
+                foreach (PDFPageImage image in images)
+                {
+                    image.Dispose();
+                }
             }
         }
 
