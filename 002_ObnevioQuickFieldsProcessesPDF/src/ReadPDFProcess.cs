@@ -30,7 +30,8 @@ namespace Obnevio.QuickFields.Processes.PDF
         /// </summary>
         private string currentPDFPath;
         /// <summary>
-        /// Set when loading properties fails; every later item is then refused.
+        /// Set when loading properties fails; every later item is then refused until properties
+        /// load again.
         /// </summary>
         private bool loadError;
         private PDFPostProcessType postProcessType;
@@ -273,6 +274,7 @@ namespace Obnevio.QuickFields.Processes.PDF
                 // options behind.
                 this.options = new PDFProperties();
                 this.options.ReadXml(reader);
+                this.loadError = false;
             }
             catch (Exception exception)
             {
@@ -312,6 +314,7 @@ namespace Obnevio.QuickFields.Processes.PDF
                         this.currentPDFPath = null;
                         // Non-PDF documents still get tokens from the configured fields, so later
                         // steps find them.
+                        this.options.PDFFields.IsMatched = false;
                         this.CreateAllTokens(this.options.PDFFields, tokenManager);
                     }
                 }
