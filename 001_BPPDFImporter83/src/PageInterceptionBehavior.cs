@@ -88,7 +88,6 @@ namespace BPPDFImporter83
             this.delegateContext = delegateContext;
             this.documentId = documentId;
             this.pageNumber = pageNumber;
-            this.importDelegate = importDelegate;
         }
         public IEnumerable<Type> GetRequiredInterfaces()
         {
@@ -106,7 +105,7 @@ namespace BPPDFImporter83
             {
                 case PageIdProp:
                     // The ids are fixed constants, since the page is never stored in a repository.
-                    return input.CreateMethodReturn((long)1);
+                    return input.CreateMethodReturn(1L);
                 case EntryIdProp:
                     return input.CreateMethodReturn(1);
                 case PageNumberProp:
@@ -224,8 +223,8 @@ namespace BPPDFImporter83
             {
                 // When writing the first annotation, signal that both the page number and the annotation step is complete
                 if (this.pageNumber == 1)
-                    importDelegate(delegateContext, 0, 0);
-                importDelegate(delegateContext, this.pageNumber, 0);
+                    importDelegate(delegateContext, 0, PDFImporter.PdfAnnotationsStep);
+                importDelegate(delegateContext, this.pageNumber, PDFImporter.PdfAnnotationsStep);
             }
 
             if (annotation != null)
@@ -286,7 +285,7 @@ namespace BPPDFImporter83
         {
             List<object> parameters = new List<object>();
             parameters.Add(1); //pageNumber
-            parameters.Add((long)2); //pageId
+            parameters.Add(2L); //pageId
             parameters.Add(null); //sessionInfo
 
             Type type = typeof(PageInfo);

@@ -17,8 +17,7 @@ namespace BPPDFImporter83
     {
         public PdfPageImportDelegate ImportCallbackWrapper(IntPtr funcPtr_in)
         {
-            PdfPageImportDelegate callback = Marshal.GetDelegateForFunctionPointer(funcPtr_in, typeof(PdfPageImportDelegate)) as PdfPageImportDelegate;
-            return callback;
+            return Marshal.GetDelegateForFunctionPointer(funcPtr_in, typeof(PdfPageImportDelegate)) as PdfPageImportDelegate;
         }
     }
 
