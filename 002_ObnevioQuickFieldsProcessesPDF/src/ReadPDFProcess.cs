@@ -141,11 +141,11 @@ namespace Obnevio.QuickFields.Processes.PDF
             try
             {
                 Regex regex = new Regex(group.Regex);
-                string str = null;
+                string invalidIndexMessage = null;
                 // Group 0 is the whole match, so more than one group number means the pattern has
                 // a capture group.
-                bool flag = regex.GetGroupNumbers().Length > 1;
-                if (!flag)
+                bool useIndexOrder = regex.GetGroupNumbers().Length > 1;
+                if (!useIndexOrder)
                 {
                     this.PrintErrorMessage(messages, group.Name, string.Empty, string.Empty, PDFFieldResult.NoIndex, true);
                 }
@@ -162,14 +162,14 @@ namespace Obnevio.QuickFields.Processes.PDF
                         continue;
                     }
                     int index = -1;
-                    if (flag)
+                    if (useIndexOrder)
                     {
-                        int num2;
+                        int groupNumber;
                         // The first group that parses to a non-negative integer wins. TryParse
                         // sets 0 on failure, so index is put back to -1 after each miss.
-                        for (num2 = 1; num2 < match.Groups.Count; num2++)
+                        for (groupNumber = 1; groupNumber < match.Groups.Count; groupNumber++)
                         {
-                            if (int.TryParse(match.Groups[num2].Value, out index))
+                            if (int.TryParse(match.Groups[groupNumber].Value, out index))
                             {
                                 if (index >= 0)
                                 {
@@ -185,37 +185,36 @@ namespace Obnevio.QuickFields.Processes.PDF
                         // fields are no longer parsed.
                         if (index == -1)
                         {
-                            if (str == null)
+                            if (invalidIndexMessage == null)
                             {
-                                str = this.MakeErrorMessage(group.Name, field.Caption, match.Value, PDFFieldResult.InvalidIndex);
+                                invalidIndexMessage = this.MakeErrorMessage(group.Name, field.Caption, match.Value, PDFFieldResult.InvalidIndex);
                             }
                             else
                             {
-                                base.PrintMessage(str, messages, BPStatusMessageType.bpsmWarning);
-                                flag = false;
+                                base.PrintMessage(invalidIndexMessage, messages, BPStatusMessageType.bpsmWarning);
+                                useIndexOrder = false;
                             }
                         }
                         else
                         {
-                            List<KeyValuePair<int, PDFField>> list = results;
                             Predicate<KeyValuePair<int, PDFField>> sameIndex = delegate (KeyValuePair<int, PDFField> x)
                             {
                                 return x.Key == index;
                             };
                             // A repeated index makes index order ambiguous, so the whole group
                             // switches to page/tab order.
-                            if (list.FindIndex(sameIndex) != -1)
+                            if (results.FindIndex(sameIndex) != -1)
                             {
                                 this.PrintErrorMessage(messages, group.Name, field.Caption, match.Value, PDFFieldResult.DuplicateIndex, true);
                                 index = -1;
-                                flag = false;
+                                useIndexOrder = false;
                             }
                         }
                     }
                     // Fields are kept even without an index; they carry -1.
                     results.Add(new KeyValuePair<int, PDFField>(index, field));
                 }
-                if (flag)
+                if (useIndexOrder)
                 {
                     results.Sort(delegate (KeyValuePair<int, PDFField> firstPair, KeyValuePair<int, PDFField> nextPair)
                     {
@@ -227,12 +226,12 @@ namespace Obnevio.QuickFields.Processes.PDF
                     // Page first, then tab order within the page.
                     results.Sort(delegate (KeyValuePair<int, PDFField> firstPair, KeyValuePair<int, PDFField> nextPair)
                     {
-                        int num = firstPair.Value.Page.CompareTo(nextPair.Value.Page);
-                        if (num == 0)
+                        int pageOrder = firstPair.Value.Page.CompareTo(nextPair.Value.Page);
+                        if (pageOrder == 0)
                         {
                             return firstPair.Value.TabOrder.CompareTo(nextPair.Value.TabOrder);
                         }
-                        return num;
+                        return pageOrder;
                     });
                 }
                 return true;
@@ -326,15 +325,15 @@ namespace Obnevio.QuickFields.Processes.PDF
                     {
                         try
                         {
-                            string str2 = null;
+                            string documentEdoc = null;
                             if (tokenManager.IsToken("Document Edoc"))
                             {
-                                str2 = tokenManager.GetToken("Document Edoc").TokenValue;
+                                documentEdoc = tokenManager.GetToken("Document Edoc").TokenValue;
                             }
                             // Cached tokens are replayed only when the page's document file
                             // matches, ignoring case, the PDF read in the last document pass.
                             // Otherwise the PDF is treated as unmatched.
-                            if ((string.IsNullOrEmpty(str2) || string.IsNullOrEmpty(this.currentPDFPath)) || (string.Compare(str2, this.currentPDFPath, true) != 0))
+                            if ((string.IsNullOrEmpty(documentEdoc) || string.IsNullOrEmpty(this.currentPDFPath)) || (string.Compare(documentEdoc, this.currentPDFPath, true) != 0))
                             {
                                 this.currentPDFPath = null;
                             }
@@ -381,8 +380,7 @@ namespace Obnevio.QuickFields.Processes.PDF
 
         private void PrintErrorMessage(IBPStatusMessages messages, string groupName, string fieldName, string value, PDFFieldResult errorType, bool isWarning)
         {
-            string text = this.MakeErrorMessage(groupName, fieldName, value, errorType);
-            base.PrintMessage(text, messages, isWarning ? BPStatusMessageType.bpsmWarning : BPStatusMessageType.bpsmError);
+            base.PrintMessage(this.MakeErrorMessage(groupName, fieldName, value, errorType), messages, isWarning ? BPStatusMessageType.bpsmWarning : BPStatusMessageType.bpsmError);
         }
 
         /// <summary>
@@ -429,25 +427,25 @@ namespace Obnevio.QuickFields.Processes.PDF
                     PDFFieldType.Unknown,
                     PDFFieldType.PushButton
                 };
-                using (PDFFieldCollection fields2 = new PDFFieldCollection(this.currentPDFPath, fieldsToLoad, this.options.PasswordBytes))
+                using (PDFFieldCollection pdfFields = new PDFFieldCollection(this.currentPDFPath, fieldsToLoad, this.options.PasswordBytes))
                 {
                     // Groups are read only when the PDF matches the configured form. Otherwise
                     // tokens come from the unmatched clones.
-                    if (fields.MatchToPDFFields(fields2))
+                    if (fields.MatchToPDFFields(pdfFields))
                     {
                         if (this.options.PDFGroups != null)
                         {
                             foreach (PDFFieldGroup group in this.options.PDFGroups)
                             {
                                 group.Results = new List<PDFFieldProxy>();
-                                List<KeyValuePair<int, PDFField>> list;
-                                if (this.ExtractGroupFields(group, fields2, out list, statusMessages))
+                                List<KeyValuePair<int, PDFField>> groupFields;
+                                if (this.ExtractGroupFields(group, pdfFields, out groupFields, statusMessages))
                                 {
-                                    int num2 = 0;
-                                    foreach (KeyValuePair<int, PDFField> pair in list)
+                                    int valueIndex = 0;
+                                    foreach (KeyValuePair<int, PDFField> pair in groupFields)
                                     {
                                         PDFField field = pair.Value;
-                                        PDFFieldProxy proxy2 = PDFFieldProxyFactory.CreatePDFFieldProxy(field.Name, field.Caption, field.Type, field.Page, field.TabOrder);
+                                        PDFFieldProxy groupProxy = PDFFieldProxyFactory.CreatePDFFieldProxy(field.Name, field.Caption, field.Type, field.Page, field.TabOrder);
                                         // With zero values every result gets an empty value, and
                                         // with one value every result gets it. With more, values
                                         // pair with results by position and extra fields are
@@ -456,29 +454,29 @@ namespace Obnevio.QuickFields.Processes.PDF
                                         {
                                             if (group.Values.Count == 0)
                                             {
-                                                PDFUtility.SetFieldValue(proxy2, string.Empty);
+                                                PDFUtility.SetFieldValue(groupProxy, string.Empty);
                                             }
                                             else
                                             {
-                                                PDFUtility.SetFieldValue(proxy2, group.Values[0]);
+                                                PDFUtility.SetFieldValue(groupProxy, group.Values[0]);
                                             }
                                         }
                                         else
                                         {
-                                            if (num2 >= group.Values.Count)
+                                            if (valueIndex >= group.Values.Count)
                                             {
                                                 break;
                                             }
-                                            PDFUtility.SetFieldValue(proxy2, group.Values[num2]);
+                                            PDFUtility.SetFieldValue(groupProxy, group.Values[valueIndex]);
                                         }
-                                        proxy2.ReadFieldData(field.FieldData);
-                                        group.Results.Add(proxy2);
-                                        num2++;
+                                        groupProxy.ReadFieldData(field.FieldData);
+                                        group.Results.Add(groupProxy);
+                                        valueIndex++;
                                     }
                                 }
                             }
                         }
-                        fields.ReadDataFromPDFFields(fields2);
+                        fields.ReadDataFromPDFFields(pdfFields);
                     }
                 }
                 // Tokens are created whether or not the PDF matched; the match token reports
@@ -503,7 +501,7 @@ namespace Obnevio.QuickFields.Processes.PDF
                             {
                                 // Sets bit 1 of each field's Ff flags, the PDF read-only flag,
                                 // keeping its other flags.
-                                stamper.AcroFields.SetFieldProperty(entry.Key as string, "setfflags", 1, null);
+                                stamper.AcroFields.SetFieldProperty(entry.Key, "setfflags", 1, null);
                             }
                         }
                         stamper.Close();
