@@ -24,7 +24,7 @@ namespace Obnevio.QuickFields.Processes.PDF
         {
             // Resolves to the same resource name the generated Resources class uses.
             this.resourceClass = typeof(SR).Namespace + ".Resources";
-            this.resources = new ResourceManager(this.resourceClass, base.GetType().Assembly);
+            this.resources = new ResourceManager(this.resourceClass, this.GetType().Assembly);
         }
 
         public static object GetObject(string name)

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using I3 = iTextSharp.text;
-using IP3 = iTextSharp.text.pdf;
+using iText = iTextSharp.text;
 using O2S.Components.PDFRender4NET;
 using System.Diagnostics.CodeAnalysis;
 
@@ -70,19 +69,19 @@ namespace Obnevio.QuickFields.Processes.PDF.UI
         /// </summary>
         internal override void GeneratePDFImageSubjects(PDFFieldCollection pdfSubjects)
         {
-            I3.Rectangle pageHeight;
+            iText.Rectangle pageSize;
             int pageIndex;
             foreach (PDFField field in pdfSubjects)
             {
                 // field.Page counts from 1; every field needs a page within the loaded page count.
                 pageIndex = field.Page - 1;
-                pageHeight = this.PDFPageHeights[pageIndex];
+                pageSize = this.PDFPageSizes[pageIndex];
                 List<RectangleF> boundList = new List<RectangleF>();
 
                 foreach (RectangleF r in field.Bound)
                 {
-                    float top = (float)((pageHeight.Height + pageHeight.Bottom - r.Top) * zoomFactor);
-                    float left = (float)((r.Left - pageHeight.Left) * zoomFactor);
+                    float top = (float)((pageSize.Height + pageSize.Bottom - r.Top) * zoomFactor);
+                    float left = (float)((r.Left - pageSize.Left) * zoomFactor);
                     float width = (float)(r.Width * zoomFactor);
                     float height = (float)(r.Height * zoomFactor);
                     boundList.Add(new RectangleF(left, top, width, height));

@@ -5,8 +5,7 @@ using System.Threading;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using O2S.Components.PDFRender4NET;
-using sD = System.Drawing;
-using sD2 = System.Drawing.Drawing2D;
+using Drawing = System.Drawing;
 
 namespace Obnevio.QuickFields.Processes.PDF.UI
 {
@@ -30,8 +29,8 @@ namespace Obnevio.QuickFields.Processes.PDF.UI
         protected sealed class PDFPageImage : IDisposable
         {
             private int pageIndex;
-            private sD.Bitmap image;
-            internal sD.Bitmap Image
+            private Drawing.Bitmap image;
+            internal Drawing.Bitmap Image
             {
                 get
                 {
@@ -55,7 +54,7 @@ namespace Obnevio.QuickFields.Processes.PDF.UI
             {
             }
 
-            internal PDFPageImage(int pageIndex, sD.Bitmap image)
+            internal PDFPageImage(int pageIndex, Drawing.Bitmap image)
             {
                 this.pageIndex = pageIndex;
                 this.image = image;
@@ -133,12 +132,12 @@ namespace Obnevio.QuickFields.Processes.PDF.UI
         }
 
         // The page sizes
-        private Rectangle[] pageHeights = new Rectangle[0];
-        protected Rectangle[] PDFPageHeights
+        private Rectangle[] pageSizes = new Rectangle[0];
+        protected Rectangle[] PDFPageSizes
         {
             get
             {
-                return pageHeights;
+                return pageSizes;
             }
         }
 
@@ -172,7 +171,7 @@ namespace Obnevio.QuickFields.Processes.PDF.UI
         {
             // A missing or empty path leaves the set empty with no pages and starts no loader
             // thread.
-            if (string.IsNullOrEmpty(pdfFile) == false && File.Exists(pdfFile) != false)
+            if (!string.IsNullOrEmpty(pdfFile) && File.Exists(pdfFile))
             {
                 this.pdfFile = pdfFile;
                 this.password = password;
@@ -186,13 +185,13 @@ namespace Obnevio.QuickFields.Processes.PDF.UI
 
                 PdfReader reader = new PdfReader(this.pdfFile, password);
                 this.images = new PDFPageImage[this.pageCount];
-                this.pageHeights = new Rectangle[this.pageCount];
+                this.pageSizes = new Rectangle[this.pageCount];
 
                 for (int i = 0; i < this.pageCount; i++)
                 {
                     images[i] = new PDFPageImage(i, null);
                     // iTextSharp page numbers start at 1, the arrays at 0.
-                    pageHeights[i] = reader.GetPageSize(i + 1);
+                    pageSizes[i] = reader.GetPageSize(i + 1);
                 }
 
                 // One loader thread per successful Load; it runs until Stop sets closed and wakes
@@ -285,7 +284,7 @@ namespace Obnevio.QuickFields.Processes.PDF.UI
 
                 // Rendering happens outside the lock so new requests can replace the queue
                 // meanwhile.
-                sD.Bitmap image = LoadPageImage(nextLoad);
+                Drawing.Bitmap image = LoadPageImage(nextLoad);
 
                 // A bitmap finished after Stop is not stored.
                 if (!closed)
@@ -309,12 +308,12 @@ namespace Obnevio.QuickFields.Processes.PDF.UI
                             int beginIndex = Array.FindIndex(images, (x) => x.Image != null);
                             int endIndex = Array.FindLastIndex(images, (x) => x.Image != null);
 
-                            int midIndex = (nextLoad - beginIndex) > (endIndex - nextLoad) ? beginIndex : endIndex;
-                            PDFPageImage midImage = images[midIndex];
+                            int farthestIndex = (nextLoad - beginIndex) > (endIndex - nextLoad) ? beginIndex : endIndex;
+                            PDFPageImage farthestImage = images[farthestIndex];
 
                             // Dispose of the farthest image and set its image to null.
-                            midImage.Image.Dispose();
-                            midImage.Image = null;
+                            farthestImage.Image.Dispose();
+                            farthestImage.Image = null;
                         }
 
                     }
@@ -334,14 +333,14 @@ namespace Obnevio.QuickFields.Processes.PDF.UI
         /// <summary>
         /// Takes a zero-based index; returns null when the file is no longer present.
         /// </summary>
-        private sD.Bitmap LoadPageImage(int pageNum)
+        private Drawing.Bitmap LoadPageImage(int pageIndex)
         {
-            if (string.IsNullOrEmpty(pdfFile) == false && File.Exists(pdfFile) != false)
+            if (!string.IsNullOrEmpty(pdfFile) && File.Exists(pdfFile))
             {
                 using (PDFFile pdffile = PDFFile.Open(pdfFile, password))
                 {
                     pdffile.SerialNumber = RendererSerialNumber;
-                    return pdffile.GetPageImage(pageNum, imageDpi);
+                    return pdffile.GetPageImage(pageIndex, imageDpi);
                 }
             }
             else
